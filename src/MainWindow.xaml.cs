@@ -985,6 +985,7 @@ namespace MS41_ECU_Portal
 
             // Show the static image
             ImageLogo.Visibility = System.Windows.Visibility.Visible;
+            ButtonTest.Visibility = System.Windows.Visibility.Visible;
         }
         #endregion
         #region "Toggle Tuning Options"
