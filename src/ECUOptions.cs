@@ -1,5 +1,3 @@
-using System;
-
 namespace MS41_ECU_Portal
 {
     public class ECUOptions
