@@ -955,6 +955,13 @@ namespace MS41_ECU_Portal
                 O2Chan = new ECUOptions(ref fileBytes, "O2Chan59", 0x06 + loc24KB, 2, 3, 4);
                 LabelO2Chan.Content = O2Chan.State;
             }
+            else
+            {
+                // The O2 bits' place is known only for the CAL IDs above
+                O2Chan = null;
+                LabelO2Chan.Content = ("[Unknown]");
+            }
+            ButtonO2Chan.IsEnabled = (O2Chan != null);
 
             ASC = new ECUOptions(ref fileBytes, "ASC", 0x07 + loc24KB, 0);
             LabelASC.Content = ASC.State;
