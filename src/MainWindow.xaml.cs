@@ -800,7 +800,17 @@ namespace MS41_ECU_Portal
             // move the running app aside and download the new version in its place
             File.Move(newfile, mytempfile);
 
-            wcXML_ECU.DownloadFile(new Uri(GH_MS41_ECU_Portal_URL), newfile);
+            try
+            {
+                wcXML_ECU.DownloadFile(new Uri(GH_MS41_ECU_Portal_URL), newfile);
+            }
+            catch
+            {
+                // put the running app back in its place
+                File.Move(mytempfile, newfile);
+                System.Windows.MessageBox.Show("Problem downloading MS41 ECU Portal");
+                return;
+            }
 
             // also load the new program we are about to close
             Process.Start(newfile);
