@@ -309,7 +309,7 @@ namespace MS41_ECU_Portal
 
             try
             {
-                System.IO.File.Copy(RRsetupFNPtemp, RRsetupFNP);
+                System.IO.File.Copy(RRsetupFNPtemp, RRsetupFNP, true);
                 System.IO.File.Delete(RRsetupFNPtemp);
             }
             catch { }
