@@ -1273,7 +1273,7 @@ namespace MS41_ECU_Portal
                 try
                 {
                     // added try for when disk C:\ contains inaccessible directory and ignoring exceptions
-                    dirs = Directory.GetDirectories(dir, search_pattern, SearchOption.TopDirectoryOnly);
+                    dirs = Directory.GetDirectories(dir, "*", SearchOption.TopDirectoryOnly);
                 }
                 catch { }
                 for (int i = 0; i < dirs.Length; i++)
