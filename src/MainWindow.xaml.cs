@@ -140,6 +140,13 @@ namespace MS41_ECU_Portal
 
             // Remove the logo tooltip
             this.ImageLogo.ToolTip = null;
+
+            // After each file is downloaded, run setup or move it in place (once here, as BeginJobs may run again)
+            wcJava.DownloadFileCompleted += (sender, e) => Install_Java();
+            wcRR.DownloadFileCompleted += (sender, e) => RR_downloaded();
+            wcXML_ECU.DownloadFileCompleted += (sender, e) => XML_ECU_downloaded();
+            wcXML_Logger.DownloadFileCompleted += (sender, e) => XML_Log_downloaded();
+            wcXML_Dyno.DownloadFileCompleted += (sender, e) => XML_Dyno_downloaded();
         }
 
         public void BeginJobs(object sender, EventArgs e)
@@ -204,8 +211,6 @@ namespace MS41_ECU_Portal
                 {
                     System.Windows.MessageBox.Show("Problem downloading Java");
                 }
-                // After the file is downloaded, run setup
-                wcJava.DownloadFileCompleted += (sender, e) => Install_Java();
             }
             else
             {
@@ -298,8 +303,6 @@ namespace MS41_ECU_Portal
                 try { wcRR.DownloadFileAsync(new Uri(RRinstallURL), RRsetupFNPtemp); }
                 catch { System.Windows.MessageBox.Show("File did not exist. Tried downloading RomRaider0.6.0APR62020-setup.exe, but there was an ERROR"); }
             }
-            // After the file is downloaded, run setup
-            wcRR.DownloadFileCompleted += (sender, e) => RR_downloaded();
         }
 
         // File Downloaded Handlers
@@ -445,7 +448,6 @@ namespace MS41_ECU_Portal
                     // do not show MessageBox.Show at the whim of the user please...
                 }
             }
-            wcXML_ECU.DownloadFileCompleted += (sender, e) => XML_ECU_downloaded();
 
             if (File.Exists(GH_XML_Log_FNP) == false)   // if XML nfile does not exist on system
             {
@@ -458,7 +460,6 @@ namespace MS41_ECU_Portal
                     // nothing
                 }
             }
-            wcXML_Logger.DownloadFileCompleted += (sender, e) => XML_Log_downloaded();
 
             if (File.Exists(GH_XML_Dyno_FNP) == false)   // if XML nfile does not exist on system
             {
@@ -471,7 +472,6 @@ namespace MS41_ECU_Portal
                     // nothing
                 }
             }
-            wcXML_Dyno.DownloadFileCompleted += (sender, e) => XML_Dyno_downloaded();
         }
         
         // RomRaider Settings.Xml functions
