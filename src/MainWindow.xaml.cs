@@ -750,6 +750,7 @@ namespace MS41_ECU_Portal
 
             this.Dispatcher.Invoke(() =>
             {
+                UserFileName = e.FullPath;
                 ReadFile(e.FullPath);
             });
         }
