@@ -919,6 +919,9 @@ namespace MS41_ECU_Portal
                     // Delete Dropped File name from variable
                     UserFileName = null;
 
+                    // Flip Tune Button back from Save, as there is no file to save to
+                    IsFoundRR();
+
                     // Reset the LabelECU.Content back to "Ready"
                     LabelECU.Content = ("");
 
