@@ -504,9 +504,9 @@ namespace MS41_ECU_Portal
             sxml = sxml.Replace("<savedebugtables value=\"true\"/>", "<savedebugtables value=\"false\"/>");
             
             // Switch to DS2 Modus
-            string OldDS2 = "<protocol name=\"SSM\"";
-            string NewSSM = "<protocol name=\"DS2\"";
-            sxml = sxml.Replace(OldDS2, NewSSM);
+            string OldSSM = "<protocol name=\"SSM\"";
+            string NewDS2 = "<protocol name=\"DS2\"";
+            sxml = sxml.Replace(OldSSM, NewDS2);
 
             // Standardize the Communications method, DS2 = ISO9141
             string OldISO15765 = "transport =\"ISO15765\"";
