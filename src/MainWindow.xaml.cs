@@ -538,8 +538,7 @@ namespace MS41_ECU_Portal
             {
                 start = sxml.IndexOf("<repository-dir path");    // first occurance only
                 end = sxml.IndexOf("<ecudefinitionfile");
-                NewFastpoll = RRexeFNP.Replace(RRexeFN, "repositories");
-                sxml = sxml.Replace(sxml.Substring(start, end - start), "<repository-dir path=\"" + NewFastpoll + "\"/>\n\t\t");
+                sxml = sxml.Replace(sxml.Substring(start, end - start), "<repository-dir path=\"" + RRexeFNP.Replace(RRexeFN, "repositories") + "\"/>\n\t\t");
                 Console.WriteLine("updated settings.xml with found path to RomRaider");
             }
 
