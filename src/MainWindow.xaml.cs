@@ -190,7 +190,6 @@ namespace MS41_ECU_Portal
                 RegistryKey localKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\JavaSoft\Java Runtime Environment");
                 string currentVersion = localKey.GetValue("CurrentVersion").ToString();
                 string javaHome = localKey.OpenSubKey(currentVersion).GetValue("JavaHome").ToString();
-                string javaw = System.IO.Path.Combine(javaHome, @"bin\javaw.exe");
                 JavaVer = javaHome;
             }
             catch
