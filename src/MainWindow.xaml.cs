@@ -44,7 +44,7 @@ namespace MS41_ECU_Portal
         private const string JavaURL1 = "https://www.java.com/en/download/manual.jsp";
         private const string JavaURL2 = "https://javadl.oracle.com/webapps/download/AutoDL?BundleId=242058_3d5a2bb8f8d4428bbe94aed7ec7ae784";
         private const string Java_Setup_FN = "jre-8u251-windows-i586.exe";
-        public string JavaVer = null;
+        public string JavaHome = null;
         private readonly string Java_Setup_FNP = uDir + @"\.RomRaider\jre-8u251-windows-i586.exe";
         private readonly string Java_Setup_FNPtemp = uDir + @"\.RomRaider\jre-8u251-windows-i586.exe.temp";
 
@@ -189,8 +189,7 @@ namespace MS41_ECU_Portal
             {
                 RegistryKey localKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\JavaSoft\Java Runtime Environment");
                 string currentVersion = localKey.GetValue("CurrentVersion").ToString();
-                string javaHome = localKey.OpenSubKey(currentVersion).GetValue("JavaHome").ToString();
-                JavaVer = javaHome;
+                JavaHome = localKey.OpenSubKey(currentVersion).GetValue("JavaHome").ToString();
             }
             catch
             {
@@ -341,7 +340,7 @@ namespace MS41_ECU_Portal
         private void Install_RR()
         {
             // Check for known dependency first
-            if (JavaVer != null) // java download has completed and is installed. 
+            if (JavaHome != null) // java download has completed and is installed. 
             {
                 // Ask the user if they are ready to install RomRaider
                 this.Topmost = false;
@@ -704,7 +703,7 @@ namespace MS41_ECU_Portal
         {
             // Determine state and Update GUI
 
-            if (File.Exists(RRexeFNP) & JavaVer != null)
+            if (File.Exists(RRexeFNP) & JavaHome != null)
             {
                 Add_ECU_XML();
 
@@ -713,7 +712,7 @@ namespace MS41_ECU_Portal
 
                 // destination print out
                 FileVersionInfo fvi = FileVersionInfo.GetVersionInfo(RRexeFNP);
-                ButtonTune.ToolTip = ("Click to Launch RomRaider \n\nRomRaider: " + fvi.FileVersion + "\nJava: " + JavaVer);
+                ButtonTune.ToolTip = ("Click to Launch RomRaider \n\nRomRaider: " + fvi.FileVersion + "\nJava: " + JavaHome);
                 ButtonTune.Content = ("Tune");
                 ButtonTune.Visibility = System.Windows.Visibility.Visible;
 
@@ -1095,7 +1094,7 @@ namespace MS41_ECU_Portal
                     File.WriteAllBytes(UserFileName, fileBytes);
 
                     // Test the RomRaider state again here
-                    if (File.Exists(RRexeFNP) & JavaVer != null)
+                    if (File.Exists(RRexeFNP) & JavaHome != null)
                     {
                         ButtonTune.Content = ("Tune");
                     }
@@ -1109,7 +1108,7 @@ namespace MS41_ECU_Portal
                     break;
 
                 case "Install": //RomRaider is not installed, lets install it
-                    if (JavaVer != null)
+                    if (JavaHome != null)
                         Install_RR();
                     else
                         Install_Java();
